@@ -1,0 +1,85 @@
+using System;
+using System.Linq;
+using System.Net.Http;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows.Forms;
+using ThaiNationalIDCard;
+using Xunit;
+
+namespace ThaiIDCardReaderApp.Tests
+{
+    // Needs a display (Xvfb) and pcscd with vsmartcard-vpcd, as .ci/run starts them.
+    public class ProgramTests
+    {
+        private const string Url = "http://localhost:8082";
+
+        // Reads the status and as much of the body as is expected: the licence refusal leaves its handler in a modal message box.
+        private static async Task<(int, string)> GetJson(HttpClient client, string expected)
+        {
+            for (var attempt = 0; ; attempt++)
+            {
+                try
+                {
+                    var response = await client.GetAsync(Url + "/json", HttpCompletionOption.ResponseHeadersRead);
+                    var stream = await response.Content.ReadAsStreamAsync();
+                    var body = new byte[Encoding.UTF8.GetByteCount(expected)];
+                    int read = 0, count;
+                    while (read < body.Length && (count = await stream.ReadAsync(body, read, body.Length - read)) > 0) read += count;
+                    return ((int)response.StatusCode, Encoding.UTF8.GetString(body, 0, read));
+                }
+                catch (HttpRequestException) when (attempt < 50)
+                {
+                    await Task.Delay(200);
+                }
+            }
+        }
+
+        [Fact]
+        public async Task Json_AnswersReaderNotInitialized_ThenLicenceRefusalWithReaderOpened()
+        {
+            WindowsFormsSynchronizationContext.AutoInstall = false; // else the form's context, with no message loop, takes the awaits' continuations
+            Program.mainForm = new AboutForm();
+            var idCard = typeof(Program).GetField("idCard", BindingFlags.NonPublic | BindingFlags.Static)!;
+            idCard.SetValue(null, null);
+            var app = Program.CreateWebApplication();
+            new Thread(() => app.Run(Url)) { IsBackground = true }.Start();
+            using var client = new HttpClient { Timeout = TimeSpan.FromSeconds(60) };
+
+            Assert.Equal((500, "Smart Card Reader not initialized."), await GetJson(client, "Smart Card Reader not initialized."));
+
+            idCard.SetValue(null, new ThaiIDCard());
+            const string refusal = "101:Please register Serial_no on www.vendor.example";
+            Assert.Equal((403, refusal), await GetJson(client, refusal));
+            await app.StopAsync();
+        }
+
+        [Fact]
+        public void AboutForm_ShowsSerialVersionAndReader()
+        {
+            var texts = new AboutForm().Controls.Cast<Control>().Select(control => control.Text).ToList();
+
+            Assert.Contains(texts, text => System.Text.RegularExpressions.Regex.IsMatch(text, "^[0-9A-F]{8}$"));
+            Assert.Contains("Version 1.02", texts);
+            Assert.Contains(texts, text => text.StartsWith("Connected Smart Card Reader: Virtual PCD"));
+        }
+
+        [Fact]
+        public void Tray_ExitMenuItemEndsTheLoop()
+        {
+            var loop = new Thread(() =>
+            {
+                var tray = new SystemTrayForm();
+                var menu = (ContextMenuStrip)typeof(SystemTrayForm).GetField("trayMenu", BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(tray)!;
+                tray.Load += (sender, e) => menu.Items.Cast<ToolStripItem>().Single(item => item.Text == "Exit").PerformClick();
+                Application.Run(tray);
+            });
+            loop.SetApartmentState(ApartmentState.STA);
+            loop.Start();
+
+            Assert.True(loop.Join(TimeSpan.FromSeconds(30)));
+        }
+    }
+}
