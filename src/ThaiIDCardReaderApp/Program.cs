@@ -15,6 +15,7 @@ using System.Text.Encodings.Web;
 using System.Management;
 using PCSC;
 using System.Net.Http;
+using System.Configuration;
 
 namespace ThaiIDCardReaderApp
 {
@@ -150,7 +151,8 @@ namespace ThaiIDCardReaderApp
             {
                 options.AddDefaultPolicy(policy =>
                 {
-                    policy.AllowAnyOrigin()
+                    // Only the web pages of the origins in the AllowedOrigins setting may read the card's data
+                    policy.WithOrigins((ConfigurationManager.AppSettings["AllowedOrigins"] ?? "").Split(new[] { ' ', ',' }, StringSplitOptions.RemoveEmptyEntries))
                           .AllowAnyMethod()
                           .AllowAnyHeader();
                 });
@@ -456,7 +458,7 @@ namespace ThaiIDCardReaderApp
         {
             Console.WriteLine($"UpdateStatus called with message: {message}");
 
-            MessageBox.Show($"UpdateStatus called with message: {message}");
+            Task.Run(() => MessageBox.Show($"UpdateStatus called with message: {message}"));
         }
 
         public void UpdateStatus(string message)

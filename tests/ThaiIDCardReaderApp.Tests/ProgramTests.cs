@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Net.Http;
 using System.Reflection;
-using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
@@ -16,19 +15,17 @@ namespace ThaiIDCardReaderApp.Tests
     {
         private const string Url = "http://localhost:8082";
 
-        // Reads the status and as much of the body as is expected: the licence refusal leaves its handler in a modal message box.
-        private static async Task<(int, string)> GetJson(HttpClient client, string expected)
+        // Asks /json from a web page of another origin, once the server answers.
+        private static async Task<(int, string, bool)> GetJson(HttpClient client)
         {
             for (var attempt = 0; ; attempt++)
             {
                 try
                 {
-                    var response = await client.GetAsync(Url + "/json", HttpCompletionOption.ResponseHeadersRead);
-                    var stream = await response.Content.ReadAsStreamAsync();
-                    var body = new byte[Encoding.UTF8.GetByteCount(expected)];
-                    int read = 0, count;
-                    while (read < body.Length && (count = await stream.ReadAsync(body, read, body.Length - read)) > 0) read += count;
-                    return ((int)response.StatusCode, Encoding.UTF8.GetString(body, 0, read));
+                    var request = new HttpRequestMessage(HttpMethod.Get, Url + "/json");
+                    request.Headers.Add("Origin", "http://other.example");
+                    var response = await client.SendAsync(request);
+                    return ((int)response.StatusCode, await response.Content.ReadAsStringAsync(), response.Headers.Contains("Access-Control-Allow-Origin"));
                 }
                 catch (HttpRequestException) when (attempt < 50)
                 {
@@ -48,11 +45,11 @@ namespace ThaiIDCardReaderApp.Tests
             new Thread(() => app.Run(Url)) { IsBackground = true }.Start();
             using var client = new HttpClient { Timeout = TimeSpan.FromSeconds(60) };
 
-            Assert.Equal((500, "Smart Card Reader not initialized."), await GetJson(client, "Smart Card Reader not initialized."));
+            Assert.Equal((500, "Smart Card Reader not initialized.", false), await GetJson(client));
 
+            // The refusal's message box does not hold the response open.
             idCard.SetValue(null, new ThaiIDCard());
-            const string refusal = "101:Please register Serial_no on www.vendor.example";
-            Assert.Equal((403, refusal), await GetJson(client, refusal));
+            Assert.Equal((403, "101:Please register Serial_no on www.vendor.example", false), await GetJson(client));
             await app.StopAsync();
         }
 
