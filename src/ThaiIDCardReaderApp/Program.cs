@@ -237,10 +237,12 @@ namespace ThaiIDCardReaderApp
 
                     if (!string.Equals(verificationResult.SaveLocalPath, "None", StringComparison.OrdinalIgnoreCase))
                     {
-                        string tempPath = verificationResult.SaveLocalPath;
-                        if (string.IsNullOrEmpty(tempPath))
+                        // save_local comes from the API: the folder it names is kept inside C:\ThaiIDCard
+                        string saveRoot = Path.GetFullPath("C:\\ThaiIDCard");
+                        string tempPath = Path.GetFullPath(Path.Combine(saveRoot, verificationResult.SaveLocalPath ?? ""));
+                        if (!(tempPath + Path.DirectorySeparatorChar).StartsWith(saveRoot + Path.DirectorySeparatorChar, StringComparison.Ordinal))
                         {
-                            tempPath = "C:\\ThaiIDCard";
+                            tempPath = saveRoot;
                         }
 
                         // Check if the file path exists
