@@ -361,7 +361,11 @@ namespace ThaiIDCardReaderApp
         private void OnAboutClicked(object sender, EventArgs e)
         {
             var aboutForm = new AboutForm();
+            // The statuses go to the About dialog while it is open, then back to the hidden form
+            var statusForm = Program.mainForm;
+            Program.mainForm = aboutForm;
             aboutForm.ShowDialog();
+            Program.mainForm = statusForm;
         }
 
         private void OnExitClicked(object sender, EventArgs e)
