@@ -5,13 +5,16 @@ using System.Globalization;
 
 namespace System.Management
 {
-    public class ManagementObject
+    public class ManagementObject : IDisposable
     {
         private readonly Dictionary<string, object> properties = new Dictionary<string, object>();
 
         public ManagementObject(string path) { }
 
         public object this[string propertyName] => properties[propertyName];
+
+        // The stand-in holds nothing to release.
+        public void Dispose() { }
 
         // The serial number is the low 32 bits of what `stat -f -c %i /` prints, as eight upper-case hex digits.
         public void Get()

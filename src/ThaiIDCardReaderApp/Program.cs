@@ -320,7 +320,7 @@ namespace ThaiIDCardReaderApp
         {
             try
             {
-                ManagementObject disk = new ManagementObject("win32_logicaldisk.deviceid=\"C:\"");
+                using ManagementObject disk = new ManagementObject("win32_logicaldisk.deviceid=\"C:\"");
                 disk.Get();
                 return disk["VolumeSerialNumber"].ToString();
             }
@@ -540,7 +540,7 @@ namespace ThaiIDCardReaderApp
         {
             try
             {
-                ManagementObject disk = new ManagementObject("win32_logicaldisk.deviceid=\"C:\"");
+                using ManagementObject disk = new ManagementObject("win32_logicaldisk.deviceid=\"C:\"");
                 disk.Get();
                 return disk["VolumeSerialNumber"].ToString();
             }
