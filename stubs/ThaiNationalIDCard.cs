@@ -41,6 +41,7 @@ namespace ThaiNationalIDCard
         private const string Library = "libpcsclite.so.1";
         private const long ScopeSystem = 2, ShareShared = 2, ProtocolT0OrT1 = 3, LeaveCard = 0;
         private const long NoReadersAvailable = 0x8010002E;
+        private static readonly CultureInfo BuddhistEra = new CultureInfo("th-TH") { DateTimeFormat = { Calendar = new ThaiBuddhistCalendar() } };
         private static readonly byte[] SelectApplet = { 0x00, 0xA4, 0x04, 0x00, 0x08, 0xA0, 0x00, 0x00, 0x00, 0x54, 0x48, 0x00, 0x01 };
 
         [DllImport(Library)] private static extern IntPtr SCardEstablishContext(IntPtr scope, IntPtr reserved1, IntPtr reserved2, out IntPtr context);
@@ -129,6 +130,6 @@ namespace ThaiNationalIDCard
 
         // Dates are yyyyMMdd in the Buddhist era; one that does not parse (a card for life) stays DateTime's default.
         private static DateTime ReadDate(IntPtr card, IntPtr[] pci, int offset) =>
-            DateTime.TryParseExact(ReadText(card, pci, offset, 0x08), "yyyyMMdd", CultureInfo.InvariantCulture, DateTimeStyles.None, out var date) ? date.AddYears(-543) : default;
+            DateTime.TryParseExact(ReadText(card, pci, offset, 0x08), "yyyyMMdd", BuddhistEra, DateTimeStyles.None, out var date) ? date : default;
     }
 }
