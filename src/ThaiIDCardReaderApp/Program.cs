@@ -371,7 +371,8 @@ namespace ThaiIDCardReaderApp
         private void OnExitClicked(object sender, EventArgs e)
         {
             trayIcon.Visible = false;
-            Application.Exit();
+            // Ends this thread's loop alone: a message box open on another thread does not hold Exit
+            Application.ExitThread();
         }
 
         protected override void OnLoad(EventArgs e)

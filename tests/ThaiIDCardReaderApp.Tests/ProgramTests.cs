@@ -34,6 +34,9 @@ namespace ThaiIDCardReaderApp.Tests
             }
         }
 
+        // Waits until more forms, such as a message box, are open than before.
+        private static bool MoreFormsOpen(int before) => SpinWait.SpinUntil(() => Application.OpenForms.Count > before, TimeSpan.FromSeconds(10));
+
         [Fact]
         public async Task Json_AnswersReaderNotInitialized_ThenLicenceRefusalWithReaderOpened()
         {
@@ -47,9 +50,11 @@ namespace ThaiIDCardReaderApp.Tests
 
             Assert.Equal((500, "Smart Card Reader not initialized.", false), await GetJson(client));
 
-            // The refusal's message box does not hold the response open.
+            // The refusal shows its message box, which does not hold the response open.
             idCard.SetValue(null, new ThaiIDCard());
+            var before = Application.OpenForms.Count;
             Assert.Equal((403, "101:Please register Serial_no on www.vendor.example", false), await GetJson(client));
+            Assert.True(MoreFormsOpen(before));
             await app.StopAsync();
         }
 
@@ -66,6 +71,11 @@ namespace ThaiIDCardReaderApp.Tests
         [Fact]
         public void Tray_ExitMenuItemEndsTheLoop()
         {
+            // Even with the licence refusal's message box still open
+            var before = Application.OpenForms.Count;
+            new AboutForm().errorStatus("Error: Please register Serial_no on www.vendor.example");
+            Assert.True(MoreFormsOpen(before));
+
             var loop = new Thread(() =>
             {
                 var tray = new SystemTrayForm();
