@@ -8,8 +8,6 @@ using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.DependencyInjection;
 using ThaiNationalIDCard;
-using Convert = System.Convert;
-using File = System.IO.File;
 using System.Text.Json;
 using System.Text.Encodings.Web;
 using System.Management;
