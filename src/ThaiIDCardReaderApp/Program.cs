@@ -237,18 +237,18 @@ namespace ThaiIDCardReaderApp
                     {
                         // save_local comes from the API: the folder it names is kept inside C:\ThaiIDCard
                         string saveRoot = Path.GetFullPath("C:\\ThaiIDCard");
-                        string tempPath = Path.GetFullPath(Path.Combine(saveRoot, verificationResult.SaveLocalPath ?? ""));
-                        if (!(tempPath + Path.DirectorySeparatorChar).StartsWith(saveRoot + Path.DirectorySeparatorChar, StringComparison.Ordinal))
+                        string saveFolder = Path.GetFullPath(Path.Combine(saveRoot, verificationResult.SaveLocalPath ?? ""));
+                        if (!(saveFolder + Path.DirectorySeparatorChar).StartsWith(saveRoot + Path.DirectorySeparatorChar, StringComparison.Ordinal))
                         {
-                            tempPath = saveRoot;
+                            saveFolder = saveRoot;
                         }
 
                         // Check if the file path exists
-                        if (!Directory.Exists(tempPath))
+                        if (!Directory.Exists(saveFolder))
                         {
                             try
                             {
-                                Directory.CreateDirectory(tempPath);
+                                Directory.CreateDirectory(saveFolder);
                             }
                             catch (Exception ex)
                             {
@@ -258,7 +258,7 @@ namespace ThaiIDCardReaderApp
 
                         try
                         {
-                            string jsonPath = Path.Combine(tempPath, personal.Citizenid + ".json");
+                            string jsonPath = Path.Combine(saveFolder, personal.Citizenid + ".json");
                             await File.WriteAllTextAsync(jsonPath, JsonSerializer.Serialize(result, new JsonSerializerOptions
                             {
                                 Encoder = System.Text.Encodings.Web.JavaScriptEncoder.UnsafeRelaxedJsonEscaping,
@@ -275,7 +275,7 @@ namespace ThaiIDCardReaderApp
                         {
                             try
                             {
-                                string photoPath = Path.Combine(tempPath, personal.Citizenid + ".jpg");
+                                string photoPath = Path.Combine(saveFolder, personal.Citizenid + ".jpg");
                                 await File.WriteAllBytesAsync(photoPath, personal.PhotoRaw);
                                 mainForm.UpdateStatus($"Photo saved: {photoPath}");
                             }
